@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RoR2;
-using RoR2.Navigation;
 using RoR2.UI;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using RoR2;
+using RoR2.UI;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
