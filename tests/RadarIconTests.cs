@@ -74,7 +74,7 @@ public class RadarIconTests : PluginTest
     public void UiImageGetsTheBaseSprite()
     {
         var image = new GameObject("Image").AddComponent<Image>();
-        image.sprite = Sprite.Create(new Texture2D(8, 8, TextureFormat.RGBA32, false), new Rect(0f, 0f, 8f, 8f), new Vector2(0.5f, 0.5f), 8f);
+        image.sprite = BlankSprite();
 
         Customize(indicator => indicator.insideViewObject = Child(indicator, image.gameObject));
 
@@ -167,8 +167,13 @@ public class RadarIconTests : PluginTest
     private static SpriteRenderer Placeholder(GameObject owner)
     {
         var renderer = owner.AddComponent<SpriteRenderer>();
-        renderer.sprite = Sprite.Create(new Texture2D(8, 8, TextureFormat.RGBA32, false), new Rect(0f, 0f, 8f, 8f), new Vector2(0.5f, 0.5f), 8f);
+        renderer.sprite = BlankSprite();
         renderer.sprite.name = "ScannerPlaceholder";
         return renderer;
+    }
+
+    private static Sprite BlankSprite()
+    {
+        return Sprite.Create(new Texture2D(8, 8, TextureFormat.RGBA32, false), new Rect(0f, 0f, 8f, 8f), new Vector2(0.5f, 0.5f), 8f);
     }
 }
