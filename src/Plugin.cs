@@ -403,13 +403,16 @@ internal static class RadarIgnoreController
     }
 
     /// <summary>
-    /// Clients also clear on stage start, in case the Reset message arrives late or never.
+    /// Clients also clear on stage start, in case the Reset message arrives late or never, then
+    /// greet the host again: a client that joined mid-stage got the host's ids before its stage
+    /// started.
     /// </summary>
     private static void OnStageStart(Stage _)
     {
         if (!NetworkServer.active)
         {
             SharedIgnoredIds.Clear();
+            OnClientConnect(null!);
         }
     }
 

@@ -134,6 +134,9 @@ public class SharedIgnoreTests : PluginTest
 
         Send(client.connection, Reset);
         Assert.False(RadarIgnoreController.IsIgnored(chest.gameObject));
+
+        new GameObject("Stage").AddComponent<Stage>();
+        Assert.Equal("1 0 False", sent[^1]);
     }
 
     private static uint NetId(ChestRevealer.RevealedObject revealed) => revealed.GetComponent<NetworkIdentity>().netId.Value;
