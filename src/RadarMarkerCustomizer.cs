@@ -252,9 +252,9 @@ internal static class RadarMarkerCustomizer
         AdvancedIconKind kind,
         ISet<GameObject> modifiedObjects)
     {
-        // The explicit null check comes before Unity's destroyed-object check, so unassigned
-        // fields and destroyed objects are both skipped.
-        if (root == null || !root)
+        // Unity's truth check fails for both unassigned fields and destroyed objects, so both are
+        // skipped.
+        if (!root)
         {
             return;
         }
@@ -274,7 +274,7 @@ internal static class RadarMarkerCustomizer
             Sprite sizedSprite = RuntimeIconFactory.GetSizedLike(
                 kind,
                 spriteRenderer.sprite);
-            if (sizedSprite != null && sizedSprite)
+            if (sizedSprite)
             {
                 spriteRenderer.sprite = sizedSprite;
                 modifiedObjects.Add(spriteRenderer.gameObject);
@@ -290,7 +290,7 @@ internal static class RadarMarkerCustomizer
             }
 
             Sprite sprite = RuntimeIconFactory.Get(kind);
-            if (sprite != null && sprite)
+            if (sprite)
             {
                 image.sprite = sprite;
                 modifiedObjects.Add(image.gameObject);

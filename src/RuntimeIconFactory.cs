@@ -46,7 +46,7 @@ internal static class RuntimeIconFactory
     internal static Sprite GetSizedLike(AdvancedIconKind kind, Sprite reference)
     {
         Sprite sprite = Get(kind);
-        if (sprite == null || !sprite || !reference)
+        if (!sprite || !reference)
         {
             return sprite;
         }
